@@ -11,7 +11,6 @@ namespace NationalInstruments.SystemManagement
     public enum DeviceType
     {
         Physical,
-        Simulated,
     }
 
     public interface IDeviceDescriptor
@@ -130,26 +129,6 @@ namespace NationalInstruments.SystemApi
         Task EnsureFirstDiscoveryAsync(string target);
 
         T ResolveContentToResourceData<T>(ISystemModelContent content);
-    }
-
-    public sealed class SystemModelContent : ISystemModelContent, IReadOnlyPropertyBag
-    {
-        private readonly string userAlias;
-        private readonly IEnumerable<string> supportedSoftFrontPanels;
-        private readonly IDictionary<AttributeTag, object> properties;
-
-        public SystemModelContent(string userAlias, IEnumerable<string> supportedSoftFrontPanels, IDictionary<AttributeTag, object> properties)
-        {
-            this.userAlias = userAlias;
-            this.supportedSoftFrontPanels = supportedSoftFrontPanels;
-            this.properties = properties;
-        }
-
-        public string GetUserAlias() => this.userAlias;
-
-        public IEnumerable<string> GetSupportedSoftFrontPanels() => this.supportedSoftFrontPanels;
-
-        public object GetProperty(AttributeTag tag) => this.properties.TryGetValue(tag, out var value) ? value : null;
     }
 }
 
