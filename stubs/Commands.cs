@@ -80,22 +80,22 @@ namespace NationalInstruments.Shell
     {
         public static readonly ICommandEx HelpMenu = new ShellCommand { LabelTitle = "_Help" };
         public static readonly ICommandEx FileNewMenu = new ShellCommand { LabelTitle = "_New" };
-        public static readonly ICommandEx DataMenu = new ShellCommand { LabelTitle = "_Data" };
-        public static readonly ICommandEx EditMenu = new ShellCommand { LabelTitle = "_Edit" };
-        public static readonly ICommandEx RunMenu = new ShellCommand { LabelTitle = "_Run" };
-        public static readonly ICommandEx ViewMenu = new ShellCommand { LabelTitle = "_View" };
+        public static readonly ICommandEx DataMenu = new ShellCommand();
+        public static readonly ICommandEx EditMenu = new ShellCommand();
+        public static readonly ICommandEx RunMenu = new ShellCommand();
+        public static readonly ICommandEx ViewMenu = new ShellCommand();
     }
 
     public static class ShellCommands
     {
-        public static readonly ICommandEx Print = new ShellCommand { LabelTitle = "_Print" };
-        public static readonly ICommandEx ShowExamplesCommand = new ShellCommand { LabelTitle = "Examples" };
+        public static readonly ICommandEx Print = new ShellCommand();
+        public static readonly ICommandEx ShowExamplesCommand = new ShellCommand();
     }
 
     public static class DocumentCommands
     {
-        public static readonly ICommandEx Undo = new ShellCommand { LabelTitle = "_Undo" };
-        public static readonly ICommandEx Redo = new ShellCommand { LabelTitle = "_Redo" };
+        public static readonly ICommandEx Undo = new ShellCommand();
+        public static readonly ICommandEx Redo = new ShellCommand();
     }
 }
 
@@ -103,10 +103,10 @@ namespace NationalInstruments.ContextualHelp
 {
     public static class HelpCommonHelpers
     {
-        public static readonly ICommandEx ContextHelpNoToggleApplicationCommand = new ShellCommand { LabelTitle = "Context Help" };
-        public static readonly ICommandEx ContextHelpToggleCommand = new ShellCommand { LabelTitle = "Show Context Help" };
-        public static readonly ICommandEx ToggleOverlayHelpCommand = new ShellCommand { LabelTitle = "Overlay Help" };
-        public static readonly ICommandEx ReferenceHelpMenuCommand = new ShellCommand { LabelTitle = "Reference Help" };
+        public static readonly ICommandEx ContextHelpNoToggleApplicationCommand = new ShellCommand();
+        public static readonly ICommandEx ContextHelpToggleCommand = new ShellCommand();
+        public static readonly ICommandEx ToggleOverlayHelpCommand = new ShellCommand();
+        public static readonly ICommandEx ReferenceHelpMenuCommand = new ShellCommand();
     }
 }
 
@@ -114,6 +114,6 @@ namespace NationalInstruments.DataManagement.Design
 {
     public static class DocumentCustomCommandContentProvider
     {
-        public static readonly ICommandEx ImportDataMenuCommand = new ShellCommand { LabelTitle = "Import Data" };
+        public static readonly ICommandEx ImportDataMenuCommand = new ShellCommand();
     }
 }
