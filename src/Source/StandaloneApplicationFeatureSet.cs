@@ -775,18 +775,18 @@ namespace NationalInstruments.InstrumentStudio
                 togglesToAlter[featureToggleItem.PreferenceName] = 0;
             }
 
-            // Increment the value by 1 for every 'enableFeature' command-line arg
+            // Increment the value by 1 for every 'enableFeature' command-line arg that names a feature toggle
             IEnumerable<string> enableFeatureArgs;
             commandLineArguments.TryGetArguments(EnableFeatureArgument, out enableFeatureArgs);
-            foreach (var toggleName in EnumerableHelper.ToSafeEnumerable(enableFeatureArgs))
+            foreach (var toggleName in EnumerableHelper.ToSafeEnumerable(enableFeatureArgs).Where(togglesToAlter.ContainsKey))
             {
                 togglesToAlter[toggleName]++;
             }
 
-            // Decrement the value by 1 for every 'disableFeature' command-line arg
+            // Decrement the value by 1 for every 'disableFeature' command-line arg that names a feature toggle
             IEnumerable<string> disableFeatureArgs;
             commandLineArguments.TryGetArguments(DisableFeatureArgument, out disableFeatureArgs);
-            foreach (var toggleName in EnumerableHelper.ToSafeEnumerable(disableFeatureArgs))
+            foreach (var toggleName in EnumerableHelper.ToSafeEnumerable(disableFeatureArgs).Where(togglesToAlter.ContainsKey))
             {
                 togglesToAlter[toggleName]--;
             }
