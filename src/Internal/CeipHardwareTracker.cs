@@ -67,7 +67,7 @@ namespace NationalInstruments.InstrumentStudio.Internal
         /// <summary>
         /// See <see cref="BaseCeipTracker.StopTracking"/> for more information.
         /// Currently we don't have a need to stop tracking for hardware. We can just let the observer be active
-        /// thorughout the application session and keep track of all hardware info.
+        /// throughout the application session and keep track of all hardware info.
         /// </summary>
         public override void StopTracking()
         {

@@ -55,7 +55,7 @@ namespace NationalInstruments.InstrumentStudio.Internal
         /// <summary>
         /// See <see cref="BaseCeipTracker.StopTracking"/> for more information.
         /// Currently we don't have a need to stop tracking for software. The list should just remain the same during the runtime of
-        /// section application.
+        /// the application.
         /// </summary>
         public override void StopTracking()
         {
@@ -64,7 +64,7 @@ namespace NationalInstruments.InstrumentStudio.Internal
 
         #endregion public methods
 
-        #region private methdos
+        #region private methods
 
         /// <summary>
         /// Extracts the package names and versions for all the packages that match the "required" tag specified in the package "attributes" file.
