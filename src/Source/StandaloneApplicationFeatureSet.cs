@@ -108,7 +108,7 @@ namespace NationalInstruments.InstrumentStudio
         };
 
         private bool singleDocumentEditor;
-        static StandaloneApplicationFeatureSet() // static
+        static StandaloneApplicationFeatureSet()
         {
             CheckForUpdatesCommand = new ShellRelayCommand(CheckForUpdates)
             {
@@ -131,7 +131,7 @@ namespace NationalInstruments.InstrumentStudio
         /// Initializes a new instance of the <see cref="StandaloneApplicationFeatureSet" /> class.
         /// </summary>
         /// <param name="startupInfo">Startup Info.</param>
-        public StandaloneApplicationFeatureSet(StartupInfo startupInfo) //ctor
+        public StandaloneApplicationFeatureSet(StartupInfo startupInfo)
             : base(startupInfo)
         {
             this.unwantedFeatures = new List<string>
