@@ -600,7 +600,7 @@ namespace NationalInstruments.InstrumentStudio
             var pinMapFilePath = string.Empty;
             bool commandLineInvoked = false;
 
-            if (arguments.ContainsArgument("singledocumenteditor"))
+            if (arguments.ContainsArgument(Internal.CommandLineArguments.SingleDocumentEditor))
             {
                 this.singleDocumentEditor = true;
                 return true;
