@@ -71,12 +71,11 @@ namespace NationalInstruments.InstrumentStudio.Internal
         /// </summary>
         private static IEnumerable<string> ExtractRequiredPackages(IEnumerable<Package> allInstalledPackages, string packageType)
         {
-            IEnumerable<string> requiredVals = Enumerable.Empty<string>();
             var requiredSoftwarePackages = new List<string>();
 
             foreach (var package in allInstalledPackages)
             {
-                if (package.Attributes.TryGetValue(packageType, out requiredVals))
+                if (package.Attributes.TryGetValue(packageType, out var requiredVals))
                 {
                     foreach (var val in requiredVals)
                     {

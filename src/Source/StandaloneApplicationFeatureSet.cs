@@ -596,8 +596,6 @@ namespace NationalInstruments.InstrumentStudio
         {
             this.UpdateCommandLineToggles(arguments);
 
-            var instrumentName = "";
-            var pinMapFilePath = string.Empty;
             bool commandLineInvoked = false;
 
             if (arguments.ContainsArgument(Internal.CommandLineArguments.SingleDocumentEditor))
@@ -606,7 +604,7 @@ namespace NationalInstruments.InstrumentStudio
                 return true;
             }
 
-            if (arguments.TryGetArgument(PinMapCommandLine, out pinMapFilePath))
+            if (arguments.TryGetArgument(PinMapCommandLine, out string pinMapFilePath))
             {
                 EnablePinAwareMode(pinMapFilePath);
                 this.CreateAutoLayoutDocument();
@@ -614,7 +612,7 @@ namespace NationalInstruments.InstrumentStudio
             }
 
             // Detect if the command line came from ISSystemTaskProvider
-            if (arguments.TryGetArgument(InstrumentCommandLine, out instrumentName))
+            if (arguments.TryGetArgument(InstrumentCommandLine, out string instrumentName))
             {
                 // ISSystemTaskProvider (MODDeviceTask) is asking us to create a task for that instrument
                 // This is not used when an instrument is in DeviceExplorer.exe
